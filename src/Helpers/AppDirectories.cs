@@ -1,0 +1,26 @@
+using System;
+using System.IO;
+
+namespace SierraStep.Helpers
+{
+    public static class AppDirectories
+    {
+        private static string programDataPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+
+        public static readonly string AppDataDirectory = Path.Combine(programDataPath, "SierraStep");
+        public static readonly string LogsDirectory = Path.Combine(AppDataDirectory, "Logs");
+
+        public static void EnsureCreated()
+        {
+            if (!Directory.Exists(AppDataDirectory))
+            {
+                Directory.CreateDirectory(AppDataDirectory);
+            }
+
+            if (!Directory.Exists(LogsDirectory))
+            {
+                Directory.CreateDirectory(LogsDirectory);
+            }
+        }
+    }
+}
