@@ -46,8 +46,7 @@ namespace SierraStep.Tests
             await TestServices.WaitFor(() => mirror.LimitPrice == 4999.50m);
 
             await _pipeline.Send(DTCOrderUpdateReason.ORDER_CANCELED, "20", DTCOrderStatus.ORDER_STATUS_CANCELED, DTCOrderType.ORDER_TYPE_LIMIT);
-            await TestServices.WaitFor(() => mirror.Status == "Cancelled");
-            Assert.Empty(_pipeline.Book.WorkingOrders);
+            await TestServices.WaitFor(() => mirror.Status == "Cancelled" && _pipeline.Book.WorkingOrders.Count == 0);
         }
 
         [Fact]

@@ -15,10 +15,9 @@ namespace SierraStep.Tests
             await pipeline.Connect();
 
             await pipeline.Send(DTCOrderUpdateReason.NEW_ORDER_ACCEPTED, "10", DTCOrderStatus.ORDER_STATUS_PENDING_OPEN, DTCOrderType.ORDER_TYPE_LIMIT, price1: 500025m);
-            await TestServices.WaitFor(() => pipeline.Book.WorkingOrders.Count == 1);
-            Order order = pipeline.Book.WorkingOrders[0];
+            await TestServices.WaitFor(() => pipeline.Log.Any(entry => entry.Message.StartsWith("NEW ORDER OPEN [10]")));
+            Order order = pipeline.Book.WorkingOrders.Single();
             Assert.Equal((10, "ESU25", 5000.25m, OrderType.LIMIT), (order.SCOrderID, order.Symbol, order.Price, order.Type));
-            Assert.Contains(pipeline.Log, entry => entry.Message.StartsWith("NEW ORDER OPEN [10]"));
 
             pipeline.Connection.Disconnect();
             await pipeline.Running;
