@@ -41,10 +41,7 @@ namespace SierraStep.Services.ProjectX
                 LogMessage?.Invoke(this, new LogEntry($"Topstep authorization failed: {response.ErrorMessage}", LogEntryType.Rejected));
                 return;
             }
-            Token = response.Token;
-            SaveConnection();
-            LogMessage?.Invoke(this, new LogEntry($"Topstep API key authorized for {Username}", LogEntryType.Success));
-            await GetActiveAccounts();
+            await KeepToken(response.Token, $"Topstep API key authorized for {Username}");
         }
 
         public async Task ValidateToken()
@@ -55,10 +52,7 @@ namespace SierraStep.Services.ProjectX
                 await AuthorizeAPIKey();
                 return;
             }
-            Token = response.NewToken;
-            SaveConnection();
-            LogMessage?.Invoke(this, new LogEntry($"Topstep session validated for {Username}", LogEntryType.Success));
-            await GetActiveAccounts();
+            await KeepToken(response.NewToken, $"Topstep session validated for {Username}");
         }
 
         public async Task GetActiveAccounts()
@@ -75,19 +69,25 @@ namespace SierraStep.Services.ProjectX
             }
         }
 
-        private void SaveConnection()
+        // Keeps the new token, saves it as the PropFirm row of this username, then lists the accounts
+        private async Task KeepToken(string token, string message)
         {
-            using var db = new SierraPropDBContext();
-            PropFirm pf = db.PropFirms.FirstOrDefault(p => p.Username == Username);
-            if (pf == null)
+            Token = token;
+            using (var db = new SierraPropDBContext())
             {
-                pf = new PropFirm { PropName = "Topstep", Username = Username };
-                db.PropFirms.Add(pf);
+                PropFirm pf = db.PropFirms.FirstOrDefault(p => p.Username == Username);
+                if (pf == null)
+                {
+                    pf = new PropFirm { PropName = "Topstep", Username = Username };
+                    db.PropFirms.Add(pf);
+                }
+                pf.Apikey = APIKey;
+                pf.AuthToken = Token;
+                pf.AuthTokenExpiry = DateTime.Now.AddHours(24);
+                db.SaveChanges();
             }
-            pf.Apikey = APIKey;
-            pf.AuthToken = Token;
-            pf.AuthTokenExpiry = DateTime.Now.AddHours(24);
-            db.SaveChanges();
+            LogMessage?.Invoke(this, new LogEntry(message, LogEntryType.Success));
+            await GetActiveAccounts();
         }
     }
 }
