@@ -5,9 +5,9 @@ namespace SierraStep.Helpers
 {
     public static class AppDirectories
     {
-        private static string programDataPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+        private static string applicationDataPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
 
-        public static readonly string AppDataDirectory = Path.Combine(programDataPath, "SierraStep");
+        public static readonly string AppDataDirectory = Path.Combine(applicationDataPath, "SierraStep");
         public static readonly string LogsDirectory = Path.Combine(AppDataDirectory, "Logs");
 
         public static void EnsureCreated()
