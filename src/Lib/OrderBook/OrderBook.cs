@@ -282,7 +282,7 @@ namespace SierraStep.Lib.OrderBook
 
         private int UpdateNetPosition(OrderDirection direction, int quantity)
         {
-            NetPosition = direction == OrderDirection.BUY ? NetPosition += quantity : NetPosition -= quantity;
+            NetPosition += direction == OrderDirection.BUY ? quantity : -quantity;
 
             return NetPosition;
         }
