@@ -40,7 +40,7 @@ namespace SierraStep.Helpers
 
                 Version currentVersion = Assembly.GetExecutingAssembly().GetName().Version;
 
-                if (Version.Parse(release.version) > (currentVersion))
+                if (Version.Parse(release.version) > currentVersion)
                 {
                     string tempInstaller = Path.Combine(Path.GetTempPath(), $"SierraStep_Update_{release.version}.exe");
 

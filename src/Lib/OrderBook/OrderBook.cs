@@ -214,7 +214,7 @@ namespace SierraStep.Lib.OrderBook
 
             if (updatedOrder == null)
             {
-                OrderUpdated?.Invoke(this, new LogEntry($"Parent order not found.", LogEntryType.Update));
+                OrderUpdated?.Invoke(this, new LogEntry("Parent order not found.", LogEntryType.Update));
                 return;
             }
 
