@@ -1,6 +1,7 @@
 using SierraStep.Helpers;
 using SierraStep.Lib.OrderBook;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Xunit;
 
@@ -63,6 +64,10 @@ namespace SierraStep.Tests
         [Fact]
         public void Fill_MovesNetPosition_AndLeavesParentOpenOrCancelled()
         {
+            // a fill for an order the book does not hold changes nothing
+            Update(DTCOrderUpdateReason.ORDER_FILLED, "9", DTCOrderStatus.ORDER_STATUS_FILLED);
+            Assert.Empty(_routed);
+
             Update(DTCOrderUpdateReason.NEW_ORDER_ACCEPTED, "1", DTCOrderStatus.ORDER_STATUS_OPEN, DTCOrderType.ORDER_TYPE_MARKET);
             Update(DTCOrderUpdateReason.ORDER_FILLED, "1", DTCOrderStatus.ORDER_STATUS_FILLED);
             Assert.Equal(1, _book.NetPosition);
@@ -145,15 +150,26 @@ namespace SierraStep.Tests
         [Fact]
         public void StopBeyondLastTrade_BecomesMarket()
         {
-            Update(DTCOrderUpdateReason.NEW_ORDER_ACCEPTED, "1", DTCOrderStatus.ORDER_STATUS_PENDING_OPEN, DTCOrderType.ORDER_TYPE_STOP,
-                price1: 500000m, infoText: "Stop|Buy|Last:5010.00");
-            Update(DTCOrderUpdateReason.NEW_ORDER_ACCEPTED, "2", DTCOrderStatus.ORDER_STATUS_PENDING_OPEN, DTCOrderType.ORDER_TYPE_STOP,
-                price1: 502000m, infoText: "Stop|Buy|Last:5010.00");
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE"); // a comma for decimals; the info text keeps its point
+            try
+            {
+                Update(DTCOrderUpdateReason.NEW_ORDER_ACCEPTED, "1", DTCOrderStatus.ORDER_STATUS_PENDING_OPEN, DTCOrderType.ORDER_TYPE_STOP,
+                    price1: 500000m, infoText: "Stop|Buy|Last:5010.00");
+                Update(DTCOrderUpdateReason.NEW_ORDER_ACCEPTED, "2", DTCOrderStatus.ORDER_STATUS_PENDING_OPEN, DTCOrderType.ORDER_TYPE_STOP,
+                    price1: 502000m, infoText: "Stop|Buy|Last:5010.00");
+                // no last trade in the info text: the stop stays a stop
+                Update(DTCOrderUpdateReason.NEW_ORDER_ACCEPTED, "3", DTCOrderStatus.ORDER_STATUS_PENDING_OPEN, DTCOrderType.ORDER_TYPE_STOP);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
 
             Assert.Equal(OrderType.MARKET, _book.WorkingOrders[0].Type);
             Assert.Equal(OrderStatus.OPEN, _book.WorkingOrders[0].Status);
             Assert.Equal(OrderType.STOP, _book.WorkingOrders[1].Type);
-            Assert.Equal(2, _routed.Single().Order.SCOrderID);
+            Assert.Equal(new[] { 2, 3 }, _routed.Select(r => r.Order.SCOrderID));
         }
     }
 }

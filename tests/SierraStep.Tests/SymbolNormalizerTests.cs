@@ -21,6 +21,7 @@ namespace SierraStep.Tests
         [InlineData("CON.F.US.GCE.Z25", 2650.1, 26501)]
         [InlineData("CLF26", 76.2417, 76.24)]
         [InlineData("ESU25", 5000.25, 5000.25)]
+        [InlineData("SPX", 5000.25, 5000.25)]
         public void NormalizePrice_ScalesOrRoundsByRoot(string symbol, double price, double expected)
         {
             Assert.Equal((decimal)expected, SymbolNormalizer.NormalizePrice(symbol, (decimal)price));

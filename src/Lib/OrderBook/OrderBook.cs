@@ -1,6 +1,7 @@
 using SierraStep.Helpers;
 using System.Collections.Generic;
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 
@@ -109,10 +110,8 @@ namespace SierraStep.Lib.OrderBook
 
                 RouteOrderRequested?.Invoke(this, parentOrder);
             }
-            else
+            else if (filledOrder is AttachedOrder attachedOrder)
             {
-                var attachedOrder = filledOrder as AttachedOrder;
-
                 // Handle limit order for cancelation
                 if (attachedOrder.Type == OrderType.LIMIT)
                 {
@@ -261,8 +260,9 @@ namespace SierraStep.Lib.OrderBook
         private void MarketInOnInvalidStops(OrderUpdate orderUpdate, Order newOrder)
         {
 
-            string tick = orderUpdate.InfoText.Split('|')[2].Split(':')[1];
-            decimal tickPrice = decimal.Parse(tick);
+            string tick = orderUpdate.InfoText?.Split('|').ElementAtOrDefault(2)?.Split(':').ElementAtOrDefault(1);
+            if (!decimal.TryParse(tick, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal tickPrice))
+                return;
 
             decimal stopPrice = newOrder.Price;
 

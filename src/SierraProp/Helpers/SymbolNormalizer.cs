@@ -122,7 +122,7 @@ namespace SierraProp.Helpers
             if (sierraSymbol.StartsWith("CON"))
                         root = RootMap.FirstOrDefault(x => x.Value == sierraSymbol.Split('.')[3]).Key;
             else
-                root = ParseAnySierraSymbol(sierraSymbol)!.Root;
+                root = ParseAnySierraSymbol(sierraSymbol)?.Root;
 
             switch (root)
             {
