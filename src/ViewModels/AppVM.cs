@@ -49,6 +49,7 @@ namespace SierraStep.ViewModels
             if (update)
             {
                 Application.Current.Shutdown();
+                return;
             }
             using (var db = new SierraPropDBContext())
             {

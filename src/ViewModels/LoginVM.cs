@@ -1,4 +1,5 @@
 using MaterialDesignThemes.Wpf;
+using Microsoft.EntityFrameworkCore;
 using SierraStep.Helpers;
 using SierraStep.Models;
 using SierraStep.Services.Firebase;
@@ -97,7 +98,19 @@ namespace SierraStep.ViewModels
                                 AutoLogin = true
                             });
                         }
+                        else
+                        {
+                            existingUser.Password = Password;
+                            existingUser.AutoLogin = true;
+                        }
                         db.SaveChanges();
+                    }
+                }
+                else
+                {
+                    using (var db = new SierraPropDBContext())
+                    {
+                        db.Users.Where(u => u.Email == Email).ExecuteUpdate(s => s.SetProperty(u => u.AutoLogin, false));
                     }
                 }
                 applicationVM.SuccessFullLogin();

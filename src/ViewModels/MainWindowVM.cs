@@ -121,10 +121,11 @@ namespace SierraStep.ViewModels
         }
         public void AuthorizePropFirm()
         {
-            //check if topstepuseraname exists in db, if so load that connection from DB
+            //check if topstepuseraname exists in db, if so load that connection from DB with the key entered
             //otherwise make a new one
             bool inDb = false;
             PropFirm? pf = null;
+            ProjectXAccounts.Clear();
             using (var db = new SierraPropDBContext())
             {
                 pf = db.PropFirms.FirstOrDefault(pf => pf.Username == TopstepUsername);
@@ -140,7 +141,7 @@ namespace SierraStep.ViewModels
             }
             else if (inDb && pf != null)
             {
-                _projectXCxnService = new ProjectXConnection(pf.Apikey, pf.Username, pf.AuthToken);
+                _projectXCxnService = new ProjectXConnection(TopstepAPIKey, pf.Username, pf.AuthToken);
                 _projectXCxnService.LogMessage += OnLogMessageReceived;
                 _projectXCxnService.PropAccountFound += OnPropAccountUpdateReceived;
 
